@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace Dravetec
+{
+    public class CustomListView : ListView
+    {
+        public CustomListView()
+        {
+        }
+    }
+}

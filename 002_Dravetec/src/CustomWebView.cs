@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace Dravetec
+{
+    public class CustomWebView : WebView
+    {
+        public CustomWebView()
+        {
+        }
+    }
+}
