@@ -1,6 +1,5 @@
 using Dravetec.Models;
 using Dravetec.ViewModels;
-using Toasts.Forms.Plugin.Abstractions;
 using Xamarin.Forms;
 using Plugin.Connectivity;
 using ServerMessage;

@@ -5,7 +5,6 @@ using Dravetec.Helpers;
 using Dravetec.Models;
 
 using Plugin.Connectivity;
-using Toasts.Forms.Plugin.Abstractions;
 using Xamarin.Forms;
 
 namespace Dravetec.ViewModels

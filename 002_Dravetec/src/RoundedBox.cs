@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace Dravetec
+{
+    public class RoundedBox : BoxView
+    {
+    }
+}
