@@ -3,6 +3,8 @@ using Android.App;
 using Android.Net.Wifi;
 using Android.Content;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Dravetec.Droid.AudioSerivce))]
+
 namespace Dravetec.Droid
 {
     public class AudioSerivce : IAudioService

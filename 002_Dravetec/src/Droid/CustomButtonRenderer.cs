@@ -1,9 +1,8 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using Dravetec;
 using Dravetec.Droid;
-using Android.Graphics.Drawables;
 using Android.Graphics;
-using Android.Graphics.Drawables.Shapes;
 using System;
 
 [assembly: ExportRenderer(typeof(CustomButton), typeof(CustomButtonRenderer))]

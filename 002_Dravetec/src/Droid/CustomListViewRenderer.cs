@@ -3,7 +3,6 @@ using System;
 using Android.Content;
 using Android.Views;
 using Android.Widget;
-using Android.Graphics.Drawables;
 using Android.Graphics;
 
 using Xamarin.Forms;

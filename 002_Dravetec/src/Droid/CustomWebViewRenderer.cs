@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using Android.Webkit;
 
 namespace Dravetec.Droid
 {

@@ -11,6 +11,8 @@ using System.Runtime.Serialization.Formatters.Binary;
 using ServerMessage;
 using Dravetec.Models;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Dravetec.Droid.NetworkService))]
+
 namespace Dravetec.Droid
 {
     public class NetworkService : INetworkServices
