@@ -185,6 +185,7 @@ namespace Dravetec.Views
                 // and port.
                 byte[] SendingBuffer = Encoding.ASCII.GetBytes("CONNECTED");
                 udpClient.Send(SendingBuffer, SendingBuffer.Length, currentItem.EndPoint);
+                StartListening();
 
                 DependencyService.Get<IAudioService>().Play(server.Address.ToString(), server.Port);
                 return true;
