@@ -242,9 +242,8 @@ namespace Android.OS
 
         public class WakeLock
         {
-            public bool IsHeld { get; private set; }
-            public void Acquire() => IsHeld = true;
-            public void Release() => IsHeld = false;
+            public void Acquire() { }
+            public void Release() { }
         }
     }
 
@@ -311,9 +310,8 @@ namespace Android.Net.Wifi
 
         public class WifiLock
         {
-            public bool IsHeld { get; private set; }
-            public void Acquire() => IsHeld = true;
-            public void Release() => IsHeld = false;
+            public void Acquire() { }
+            public void Release() { }
         }
     }
 
