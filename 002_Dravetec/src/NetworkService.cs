@@ -39,10 +39,10 @@ namespace Dravetec
 
                 byte[] arrI32Leido = new byte[4];
 
-                nwStream.Read(arrI32Leido, 0, arrI32Leido.Length);
+                ReadAll(nwStream, arrI32Leido);
                 Console.WriteLine("Recibidos " + BitConverter.ToInt32(arrI32Leido, 0));
                 arrI32Leido = new byte[BitConverter.ToInt32(arrI32Leido, 0)];
-                nwStream.Read(arrI32Leido, 0, arrI32Leido.Length);
+                ReadAll(nwStream, arrI32Leido);
                 try
                 {
                     var smResult = GetMessageFromBytes(arrI32Leido);
@@ -52,11 +52,7 @@ namespace Dravetec
                         if (smResult.ImagenLenght > 0)
                         {
                             arrI32Leido = new byte[smResult.ImagenLenght];
-                            int iRec = 0;
-                            while (iRec != smResult.ImagenLenght)
-                            {
-                                iRec += nwStream.Read(arrI32Leido, iRec, arrI32Leido.Length - iRec);
-                            }
+                            ReadAll(nwStream, arrI32Leido);
                             arrbytImage = arrI32Leido;
                             Console.WriteLine("Imagen Bytes Recibidos " + arrbytImage.Length);
                             
@@ -90,6 +86,21 @@ namespace Dravetec
                 
             }
             return items;
+        }
+
+        // Fills the buffer; a sender that closes first ends the read with an error
+        private static void ReadAll(Stream stream, byte[] buffer)
+        {
+            int iRec = 0;
+            while (iRec != buffer.Length)
+            {
+                int iRead = stream.Read(buffer, iRec, buffer.Length - iRec);
+                if (iRead == 0)
+                {
+                    throw new EndOfStreamException();
+                }
+                iRec += iRead;
+            }
         }
 
 

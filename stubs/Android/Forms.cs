@@ -160,6 +160,8 @@ namespace Xamarin.Forms.Platform.Android
         public TControl Control { get; private set; }
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TView> e) { }
+
+        protected virtual void OnElementPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) { }
     }
 
     public class ButtonRenderer : ViewRenderer<Button, global::Android.Views.View> { }

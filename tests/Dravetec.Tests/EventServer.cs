@@ -10,7 +10,8 @@ namespace Dravetec.Tests
     // Plays the event server's part of the protocol: sends the event data to the app's TCP port.
     static class EventServer
     {
-        public static Task SendEventData(object message, byte[] image)
+        // With a pause, the message goes in two pieces that far apart.
+        public static Task SendEventData(object message, byte[] image, int pause = 0)
         {
             return Task.Run(() =>
             {
@@ -20,7 +21,9 @@ namespace Dravetec.Tests
                 using (var network = client.GetStream())
                 {
                     network.Write(BitConverter.GetBytes((int)stream.Length), 0, 4);
-                    network.Write(stream.ToArray(), 0, (int)stream.Length);
+                    network.Write(stream.ToArray(), 0, 10);
+                    Thread.Sleep(pause);
+                    network.Write(stream.ToArray(), 10, (int)stream.Length - 10);
                     network.Write(image, 0, image.Length);
                 }
             });

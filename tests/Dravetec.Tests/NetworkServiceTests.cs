@@ -32,6 +32,21 @@ namespace Dravetec.Tests
         }
 
         [Fact]
+        public async Task GetServerMessageReadsAMessageInPiecesAndGivesUpWhenTheSenderClosesEarly()
+        {
+            var message = new Message { Nombre = "Annual Congress", Idioma1 = "English", Idioma2 = "Spanish", ImagenLenght = 3 };
+            var sending = EventServer.SendEventData(message, new byte[] { 1, 2, 3 }, 300);
+            Assert.Equal(2, NetworkService.GetServerMessage("127.0.0.2", 59900).Count);
+            await sending;
+
+            sending = EventServer.SendEventData(message, new byte[] { 1 });
+            var receiving = Task.Run(() => NetworkService.GetServerMessage("127.0.0.2", 59900));
+            Assert.True(receiving.Wait(TimeSpan.FromSeconds(10)), "still reading after the sender closed");
+            Assert.Empty(receiving.Result);
+            await sending;
+        }
+
+        [Fact]
         public async Task GetServerMessageGivesNoItemsForAnotherType()
         {
             var sending = EventServer.SendEventData(new Version(1, 0), new byte[0]);

@@ -4,6 +4,7 @@ using Dravetec;
 using Dravetec.Droid;
 using Android.Graphics;
 using System;
+using System.ComponentModel;
 
 [assembly: ExportRenderer(typeof(CustomButton), typeof(CustomButtonRenderer))]
 namespace Dravetec.Droid
@@ -41,6 +42,18 @@ namespace Dravetec.Droid
             catch (Exception ex)
             {
                 
+            }
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+
+            if (e.PropertyName == "ChangeColor")
+            {
+                StartColor = ((CustomButton)Element).StartColor;
+                EndColor = ((CustomButton)Element).EndColor;
+                Invalidate();
             }
         }
     }

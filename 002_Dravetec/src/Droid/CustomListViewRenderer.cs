@@ -42,7 +42,7 @@ namespace Dravetec.Droid
             {
                 if (Control.PointToPosition((int)e.GetX(), (int)e.GetY()) == _mPosition)
                 {
-                    base.DispatchTouchEvent(e);
+                    return base.DispatchTouchEvent(e);
                 }
                 else
                 {

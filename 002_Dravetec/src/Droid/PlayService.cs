@@ -47,7 +47,7 @@ namespace Dravetec.Droid
             address = InetAddress.GetByName(intent.GetStringExtra("ADDRESS"));
             port = intent.GetIntExtra("PORT", 0);
             StartListening();
-            return StartCommandResult.Sticky;
+            return StartCommandResult.RedeliverIntent;
         }
 
         public override void OnDestroy()
