@@ -20,10 +20,11 @@ namespace Dravetec.Tests
                 using (var client = Connect())
                 using (var network = client.GetStream())
                 {
-                    network.Write(BitConverter.GetBytes((int)stream.Length), 0, 4);
-                    network.Write(stream.ToArray(), 0, 10);
+                    var data = stream.ToArray();
+                    network.Write(BitConverter.GetBytes(data.Length), 0, 4);
+                    network.Write(data, 0, 10);
                     Thread.Sleep(pause);
-                    network.Write(stream.ToArray(), 10, (int)stream.Length - 10);
+                    network.Write(data, 10, data.Length - 10);
                     network.Write(image, 0, image.Length);
                 }
             });
