@@ -37,30 +37,29 @@ namespace Dravetec
 
                 nwStream = listenerStream.AcceptTcpClient().GetStream();
 
-                byte[] arrI32Leido = new byte[4];
+                byte[] bufferIn = new byte[4];
 
-                ReadAll(nwStream, arrI32Leido);
-                Console.WriteLine("Recibidos " + BitConverter.ToInt32(arrI32Leido, 0));
-                arrI32Leido = new byte[BitConverter.ToInt32(arrI32Leido, 0)];
-                ReadAll(nwStream, arrI32Leido);
+                ReadAll(nwStream, bufferIn);
+                Console.WriteLine("Recibidos " + BitConverter.ToInt32(bufferIn, 0));
+                bufferIn = new byte[BitConverter.ToInt32(bufferIn, 0)];
+                ReadAll(nwStream, bufferIn);
                 try
                 {
-                    var smResult = GetMessageFromBytes(arrI32Leido);
+                    var smResult = GetMessageFromBytes(bufferIn);
                     if (smResult != null)
                     {
                         byte[] arrbytImage = null;
                         if (smResult.ImagenLenght > 0)
                         {
-                            arrI32Leido = new byte[smResult.ImagenLenght];
-                            ReadAll(nwStream, arrI32Leido);
-                            arrbytImage = arrI32Leido;
+                            arrbytImage = new byte[smResult.ImagenLenght];
+                            ReadAll(nwStream, arrbytImage);
                             Console.WriteLine("Imagen Bytes Recibidos " + arrbytImage.Length);
                             
                         }
 
                         items.AddRange(new List<Item>
                                     {
-                                        new Item { Text = smResult.Idioma1, Description = smResult.Descripcion, Date = ((DateTime)smResult.FechaHora).ToString("dd/MM/yyyy hh:mm"), Picture = arrbytImage, EndPoint = new IPEndPoint(IPAddress.Parse(ip), smResult.Puerto1), EventName = smResult.Nombre},
+                                        new Item { Text = smResult.Idioma1, Description = smResult.Descripcion, Date = smResult.FechaHora.ToString("dd/MM/yyyy hh:mm"), Picture = arrbytImage, EndPoint = new IPEndPoint(IPAddress.Parse(ip), smResult.Puerto1), EventName = smResult.Nombre},
                                         new Item { Text = smResult.Idioma2, Description = smResult.Descripcion, Date = smResult.FechaHora.ToString("dd/MM/yyyy hh:mm"), Picture = arrbytImage, EndPoint = new IPEndPoint(IPAddress.Parse(ip), smResult.Puerto2), EventName = smResult.Nombre}
                                     });
 
@@ -112,7 +111,7 @@ namespace Dravetec
                 BinaryFormatter bfSerializacion = new BinaryFormatter();
                 bfSerializacion.Binder = new MessageBinder();
                 msMessage.Write(arrBytes, 0, arrBytes.Length);
-                msMessage.Seek(0, 0);
+                msMessage.Seek(0, SeekOrigin.Begin);
 
                 return (Message)bfSerializacion.Deserialize(msMessage);
             }

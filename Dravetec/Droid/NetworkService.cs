@@ -55,8 +55,7 @@ namespace Dravetec.Droid
                         byte[] imagenTemp = null;
                         if (message.ImagenLenght > 0)
                         {
-                            bufferIn = ReadExactly(inputStr, message.ImagenLenght);
-                            imagenTemp = bufferIn;
+                            imagenTemp = ReadExactly(inputStr, message.ImagenLenght);
                             Console.WriteLine("Imagen Bytes Recibidos " + imagenTemp.Length);
                         }
 

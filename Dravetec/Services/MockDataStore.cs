@@ -156,10 +156,9 @@ namespace Dravetec.Services
                 }
                 catch (SocketException e)
                 {
-                    var err = e.ErrorCode;
-                    switch (err)
+                    switch (e.SocketErrorCode)
                     {
-                        case 10060: //Operation Timeout
+                        case SocketError.TimedOut:
                             break;
                         default:
                             {

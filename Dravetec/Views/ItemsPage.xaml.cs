@@ -220,7 +220,7 @@ namespace Dravetec.Views
 
         async void ShowToast(INotificationOptions options)
         {
-            var result = await DependencyService.Get<IToastNotificator>().Notify(options);
+            await DependencyService.Get<IToastNotificator>().Notify(options);
         }
 
 
@@ -256,8 +256,7 @@ namespace Dravetec.Views
             }
             catch (SocketException e)
             {
-                var ecode = e.ErrorCode;
-                if (ecode != 10060) //If not a timeout exception
+                if (e.SocketErrorCode != SocketError.TimedOut)
                 {
                     udpClient.Close();
                     throw e;

@@ -3,18 +3,18 @@ using Android.App;
 using Android.Net.Wifi;
 using Android.Content;
 
-[assembly: Xamarin.Forms.Dependency(typeof(Dravetec.Droid.AudioSerivce))]
+[assembly: Xamarin.Forms.Dependency(typeof(Dravetec.Droid.AudioService))]
 
 namespace Dravetec.Droid
 {
-    public class AudioSerivce : IAudioService
+    public class AudioService : IAudioService
     {
         private PowerManager.WakeLock wakeLock;
         private WifiManager.WifiLock wifiLock;
         private Intent playService =null;
 
      
-        public AudioSerivce()
+        public AudioService()
         {
 
         }
