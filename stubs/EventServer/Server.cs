@@ -55,7 +55,8 @@ namespace EventServer
             languages = new[] { settings["language1"], settings["language2"] }.Select(setting =>
             {
                 var parts = setting.Split(new[] { ':' }, 3);
-                return new Language { Name = parts[0], Port = int.Parse(parts[1]), Pcm = ReadPcm(parts[2]), Socket = Bind(bind, int.Parse(parts[1])) };
+                var port = int.Parse(parts[1]);
+                return new Language { Name = parts[0], Port = port, Pcm = ReadPcm(parts[2]), Socket = Bind(bind, port) };
             }).ToArray();
             message = new Message
             {
